@@ -358,6 +358,7 @@ namespace JalraNix.IVVaultMenu
             _spawnList = vehiclesMenu.Spawn;
             _typedSpawn = vehiclesMenu.Typed;
             var teleportMenu = new TeleportMenu(_ui, teleport, builtIn);
+            _myLocationsMenu = new MyLocationsMenu(_ui, teleportMenu.Mine, _toast, teleport, LoadMyLocations(), SetEntryFast);
             _worldMenu = new WorldMenu(_ui, _settings, _world, _freeCam);
             _policeMenu = new PoliceMenu(_ui, _settings, _toast, _police);
             _moneyMenu = new MoneyMenu(_ui, _settings, _toast, new MoneyFeatures(_toast), SetEntryFast);

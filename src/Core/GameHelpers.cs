@@ -88,6 +88,17 @@ namespace JalraNix.IVVaultMenu.Core
             ped.Delete();
         }
 
+        /// <summary>The vehicles within the radius that exist and are required for a mission.</summary>
+        public static System.Collections.Generic.List<Vehicle> MissionVehiclesNear(Vector3 centre, float radius)
+        {
+            var found = new System.Collections.Generic.List<Vehicle>();
+            foreach (Vehicle vehicle in World.GetVehicles(centre, radius))
+            {
+                if (vehicle != null && vehicle.Exists() && vehicle.isRequiredForMission) found.Add(vehicle);
+            }
+            return found;
+        }
+
         /// <summary>A coordinate for display: whole metres, because a decimal is never more precise than the player's aim.</summary>
         public static string Coordinates(float x, float y)
         {

@@ -36,7 +36,7 @@ namespace JalraNix.IVVaultMenu.Core
         private static MenuSoundKind? Slide(MenuSnapshot menu, MenuSoundKind sound)
         {
             // A disabled list or slider is silent on Left and Right, while Accept on it plays the
-            // Disabled cue.
+            // Error cue.
             if (menu.ItemCount == 0 || !menu.Enabled) return null;
             if (menu.Kind == MenuItemKind.List)
             {
@@ -55,14 +55,13 @@ namespace JalraNix.IVVaultMenu.Core
             {
                 case MenuItemKind.Button:
                 case MenuItemKind.Slider:
-                    return menu.Enabled ? MenuSoundKind.Select : MenuSoundKind.Disabled;
+                    return menu.Enabled ? MenuSoundKind.Select : MenuSoundKind.Error;
                 case MenuItemKind.CheckBox:
-                    // A disabled checkbox plays Error rather than the Disabled cue used by the
-                    // other kinds.
+                    // A disabled checkbox plays Error, as the other kinds do.
                     if (!menu.Enabled) return MenuSoundKind.Error;
-                    return menu.Checked ? MenuSoundKind.Checkbox_On : MenuSoundKind.Checkbox_Off;
+                    return menu.Checked ? MenuSoundKind.ToggleOn : MenuSoundKind.ToggleOff;
                 case MenuItemKind.List:
-                    return menu.Enabled && menu.ListCount > 0 ? MenuSoundKind.Select : MenuSoundKind.Disabled;
+                    return menu.Enabled && menu.ListCount > 0 ? MenuSoundKind.Select : MenuSoundKind.Error;
                 default:
                     return null;
             }

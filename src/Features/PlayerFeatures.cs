@@ -2,6 +2,7 @@ using System;
 using GTA;
 using GTA.Native;
 using GTA.value;
+using PedComponent = GTA.value.PedComponent;
 using JalraNix.IVVaultMenu.Config;
 using JalraNix.IVVaultMenu.Core;
 

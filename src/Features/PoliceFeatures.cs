@@ -246,7 +246,7 @@ namespace JalraNix.IVVaultMenu.Features
             {
                 return;
             }
-            _engine.Reset("maxwanted");
+            _engine.Reset(new[] { "maxwanted" });
         }
 
         public void SetPoliceIgnore(bool on)

@@ -14,7 +14,7 @@ namespace JalraNix.IVVaultMenu.Features
         // Teleport length, radius of the "nearest vehicle" search and the height above the current
         // position the "ground" probe starts from.
         private const float ForwardMeters = 5f;
-        private const float UpMeters = 3f;
+        private const float UpMeters = 10f;
         private const float NearestVehicleRadius = 50f;
         private const float GroundProbeAbove = 2f;
 
@@ -106,8 +106,8 @@ namespace JalraNix.IVVaultMenu.Features
             // The driven vehicle's position is used when there is one, so the height is measured
             // from what actually moves.
             Vector3 here = MoverPosition(me);
-            // The target is three metres above the measured feet height, so feet at 10.0 give
-            // 13.0. ExactZ is set because this height is already decided here.
+            // The target is ten metres above the measured feet height, so feet at 10.0 give
+            // 20.0. ExactZ is set because this height is already decided here.
             _teleport.Go(new TeleportRequest {
                 X = here.X, Y = here.Y, Z = _probe.FeetHeight(here) + UpMeters,
                 Source = "up", Local = true, ExactZ = true, Done = Strings.T("toast.tp.up") });

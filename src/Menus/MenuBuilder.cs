@@ -390,7 +390,7 @@ namespace JalraNix.IVVaultMenu.Menus
             return cheat;
         }
 
-        public Item.List TextList(NativeUI.Menu menu, string key, Func<List<string>> entries, Action onClick, Action<int> onChanged, string descriptionKey = null)
+        public Item.List TextList(NativeUI.Menu menu, string key, Func<List<string>> entries, Action onClick = null, Action<int> onChange = null, string descriptionKey = null)
         {
             Item.List list = VaultList.Create(menu, Strings.T(key), "", new List<string>(entries()),
                 new ClickHandler(delegate
@@ -399,7 +399,7 @@ namespace JalraNix.IVVaultMenu.Menus
                 }),
                 new IndexHandler(delegate(int index)
                 {
-                    if (onChanged != null) Safe(key, delegate { onChanged(index); });
+                    if (onChange != null) Safe(key, delegate { onChange(index); });
                 }));
             Label(list, key, descriptionKey ?? key + ".desc");
             _relabel.Add(delegate

@@ -12,6 +12,7 @@ namespace JalraNix.IVVaultMenu.Menus
     internal sealed class TeleportMenu
     {
         public readonly NativeUI.Menu Root;
+        public readonly NativeUI.Menu Mine;
 
         public TeleportMenu(MenuBuilder ui, TeleportFeatures teleport, List<LocationEntry> builtIn)
         {
@@ -25,6 +26,7 @@ namespace JalraNix.IVVaultMenu.Menus
             NativeUI.Menu locations = ui.NewMenu("teleport.locations");
             ui.Section(root, locations, "teleport.locations");
             BuildLocations(ui, locations, teleport, builtIn);
+            ui.Section(root, Mine = ui.NewMenu("teleport.mine"), "teleport.mine");
 
             ui.Button(root, "teleport.previous", teleport.ToPrevious);
             ui.Button(root, "teleport.forward", teleport.Forward);

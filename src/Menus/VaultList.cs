@@ -37,7 +37,7 @@ namespace JalraNix.IVVaultMenu.Menus {
 
         public static NativeUI.Item.List Create(Menu menu, string title, string description,
             List<string> values, NativeUI.EventHandler.ClickEventHandler onClick,
-            NativeUI.EventHandler.SelectedIndexChangedEventHandler onChanged) {
+            NativeUI.EventHandler.SelectedIndexChangedEventHandler onChanged = null) {
             // Both paths pass true for the base constructor's bool, so a generated list and a
             // plain one are built alike.
             var ctor = GeneratedConstructor();

@@ -537,10 +537,10 @@ namespace JalraNix.IVVaultMenu.Spawning
             _player = me;
             _choice = new VehicleChoice { ModelName = modelName, DisplayName = displayName ?? modelName };
             // Motorcycles map to SpawnKind.Land through KindOf.
-            _category = model.isBike ? VehicleCategory.Motorcycles
+            _category = model.isBike ? VehicleCategory.Bikes
                 : model.isHelicopter ? VehicleCategory.Helicopters
                 : model.isBoat ? VehicleCategory.Boats
-                : VehicleCategory.Land;
+                : VehicleCategory.Cars;
 
             _typedModel = modelName;
             _typedAnyway = anyway;
