@@ -59,7 +59,8 @@ namespace JalraNix.IVVaultMenu.Core
                 case MenuItemKind.CheckBox:
                     // A disabled checkbox plays Error, as the other kinds do.
                     if (!menu.Enabled) return MenuSoundKind.Error;
-                    return menu.Checked ? MenuSoundKind.ToggleOn : MenuSoundKind.ToggleOff;
+                    // The snapshot is from before the press, so a checked box is about to turn off.
+                    return menu.Checked ? MenuSoundKind.ToggleOff : MenuSoundKind.ToggleOn;
                 case MenuItemKind.List:
                     return menu.Enabled && menu.ListCount > 0 ? MenuSoundKind.Select : MenuSoundKind.Error;
                 default:

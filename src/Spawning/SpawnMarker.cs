@@ -21,6 +21,7 @@ namespace JalraNix.IVVaultMenu.Spawning
         private const float DebugLeft = 20f;
         private const float DebugTop = 100f;
         private const float DebugWidth = 760f;
+        private const int CircleSegments = 24;
         private const TextAlignment LeftMiddle = TextAlignment.Left | TextAlignment.VerticalCenter | TextAlignment.SingleLine;
         private const TextAlignment CenterMiddle = TextAlignment.Center | TextAlignment.VerticalCenter | TextAlignment.SingleLine;
 
@@ -57,6 +58,17 @@ namespace JalraNix.IVVaultMenu.Spawning
                 AddEdge(overlay.Outline, bottom[i], bottom[next]);
                 AddEdge(overlay.Box, top[i], top[next]);
                 AddEdge(overlay.Box, bottom[i], top[i]);
+            }
+            // The circle round the car, on the surface, as a ring of short edges.
+            float radius = MarkerRules.Radius(view.Footprint);
+            PointF? previous = null;
+            for (int i = 0; i <= CircleSegments; i++)
+            {
+                double angle = 2.0 * Math.PI * i / CircleSegments;
+                PointF? point = Project(projection, view.Footprint.CenterX + radius * (float)Math.Cos(angle),
+                    view.Footprint.CenterY + radius * (float)Math.Sin(angle), view.Z);
+                AddEdge(overlay.Outline, previous, point);
+                previous = point;
             }
 
             if (view.Reason != null)
