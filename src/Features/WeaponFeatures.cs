@@ -307,8 +307,8 @@ namespace JalraNix.IVVaultMenu.Features
         private static void Give(Ped me, int id, float share)
         {
             global::GTA.value.Weapon weapon = me.Weapons.FromType((global::GTA.Weapon)id);
-            // At least 1, even when MaxAmmo reports 0.
-            weapon.Ammo = Math.Max(1, weapon.MaxAmmo);
+            // Gives the weapon with at least 1 round, keeping what it already holds.
+            weapon.Ammo = Math.Max(1, weapon.Ammo);
             // The share of the maximum, never below 1; MaxAmmo 250 with share 0.5 gives 125.
             int amount = Math.Max(1, (int)(weapon.MaxAmmo * share));
             if (amount > weapon.Ammo || share >= 1f)
