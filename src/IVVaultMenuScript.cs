@@ -187,9 +187,11 @@ namespace JalraNix.IVVaultMenu
                     _welcome.Update(null, false, false);
                 return;
             }
-            // The menu stays off; the menu key says why.
             if (!_gate.Allowed)
+            {
+                ShowGateNotice();
                 return;
+            }
             if (!_started)
                 Start();
             _welcome.Update(ped, Menu.IsAnyMenuOpen(this), EntryOpen);

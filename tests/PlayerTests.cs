@@ -106,6 +106,11 @@ namespace IVVaultMenu.Tests
             Assert.Contains("Texture\n3 / 3", session.Screen);
 
             session.Press("Back");
+            session.Choose("Accessories");
+            session.Select("Texture");
+            session.Press("Right");
+            Assert.Equal(1, skin.Component[PedComponent.Accessories].TextureIndex);
+            session.Press("Back");
             session.Select("Hat");
             session.Press("Right", "Right");
             session.Select("Glasses");
@@ -118,6 +123,7 @@ namespace IVVaultMenu.Tests
 
             session.Choose("Reset to default outfit");
             Assert.Equal(0, skin.Component.UpperBody.ModelIndex);
+            Assert.Equal(0, skin.Component[PedComponent.Accessories].TextureIndex);
             Assert.Equal(-1, skin.GetPropIndex(PedProp.Glasses));
             Assert.Contains("Glasses\nNone", session.Screen);
         }

@@ -12,11 +12,9 @@ namespace IVVaultMenu.Tests
         public void UntestedBuildStaysOffAndSaysSo()
         {
             var session = new Session(build: "1.0.0.1");
-            Assert.DoesNotContain("untested", session.Screen);
+            Assert.Contains("IV Vault Menu is off: untested game build", session.Screen);
             session.Press("F5");
-            string screen = session.Screen;
-            Assert.Contains("IV Vault Menu is off: untested game build", screen);
-            Assert.DoesNotContain("Main menu", screen);
+            Assert.DoesNotContain("Main menu", session.Screen);
             Assert.Null(NativeUI.Menu.GetCurrentMenu(session.Host.Script));
             Assert.Contains("is not in the tested list (1.2.0.59)", session.Log);
         }

@@ -20,6 +20,14 @@ namespace IVVaultMenu.Tests
             Assert.Equal(0f, car.Dirtyness);
             Assert.Contains("Vehicle repaired", session.Screen);
 
+            // Turning indestructible off leaves the unburstable tyres on.
+            session.Choose("Unburstable tires");
+            session.Choose("Indestructible vehicle");
+            session.Run("wait 150");
+            session.Press("Enter");
+            session.Run("wait 150");
+            Assert.False(car.CanTiresBurst);
+
             session.Choose("Engine on/off");
             Assert.True(car.EngineRunning);
 

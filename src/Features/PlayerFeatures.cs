@@ -211,7 +211,7 @@ namespace JalraNix.IVVaultMenu.Features
             // Each part is reset on its own, so one failure is logged and the rest are still
             // reset.
             foreach (PedComponent part in new PedComponent[] { parts.Head, parts.UpperBody, parts.LowerBody,
-                parts.Hair, parts.Hand, parts.Feet, parts.Jacket, parts.Bags, parts.Face, parts.Teeth })
+                parts.Hair, parts.Hand, parts.Feet, parts.Jacket, parts.Bags, parts.Face, parts.Teeth, parts[(GTA.PedComponent)3] })
             {
                 try
                 {

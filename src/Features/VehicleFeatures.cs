@@ -681,6 +681,10 @@ namespace JalraNix.IVVaultMenu.Features
             {
                 Protect(_protectedVehicle, false);
             }
+            if (_tireVehicle == _protectedVehicle)
+            {
+                _tireVehicle = null;
+            }
             _protectedVehicle = null;
         }
 
