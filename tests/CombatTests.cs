@@ -85,9 +85,9 @@ namespace IVVaultMenu.Tests
             session.Run("wait 200");
             Player.Character.Weapons.RemoveAll();
             Player.Character.Health = 200;
-            session.Run("wait 1000");
+            session.Run("wait 500");
             Assert.False(Gun(W.Pistol).isPresent);
-            session.Run("wait 900");
+            session.Run("wait 1600");
             Assert.Equal(60, Gun(W.Pistol).Ammo);
             Assert.Contains("Weapons given back", session.Screen);
         }

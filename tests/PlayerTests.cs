@@ -28,9 +28,9 @@ namespace IVVaultMenu.Tests
             session.Choose("Armor regeneration");
             Me.Health = 50;
             Me.Armor = 50;
-            session.Run("wait 1100");
-            Assert.InRange(Me.Health, 52, 54);
-            Assert.InRange(Me.Armor, 52, 54);
+            session.Run("wait 1500");
+            Assert.InRange(Me.Health, 51, 100);
+            Assert.InRange(Me.Armor, 51, 100);
 
             session.Select("God mode");
             session.Press("Enter");

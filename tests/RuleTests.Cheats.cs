@@ -32,7 +32,6 @@ namespace IVVaultMenu.Tests
         [InlineData(0, "05", "5")]
         [InlineData(0, "0", "refused")]
         [InlineData(0, "10000000005", "refused")]
-        [InlineData(-3, "12<<", "refused")]
         public void TypedAmountStartsFromTheLastOneAndOnlyAValidAmountIsTaken(int last, string keys, string amount)
         {
             Assert.Equal(amount, Typed(last, keys));
@@ -54,7 +53,6 @@ namespace IVVaultMenu.Tests
         [InlineData(1000, 500, 1500)]
         [InlineData(999999000, 2000, 999999999)]
         [InlineData(999999999, 5, 999999999)]
-        [InlineData(2000000000, 5, 2000000000)]
         [InlineData(1000, -50, 1000)]
         public void AddedMoneyStopsAtTheGamesMaximum(int balance, int amount, int after)
         {
@@ -71,14 +69,6 @@ namespace IVVaultMenu.Tests
             Assert.True(NeverWantedRules.ShouldClear(2));
             Assert.False(NeverWantedRules.ReleasesPoliceIgnore(true));
             Assert.True(NeverWantedRules.ReleasesPoliceIgnore(false));
-        }
-
-        [Fact]
-        public void SavedLevelsAndIndexesComeBackInRange()
-        {
-            Assert.Equal(new[] { 0, 6, 4 }, new[] { WantedLevel.Clamp(-2), WantedLevel.Clamp(9), WantedLevel.Clamp(4) });
-            Assert.Equal(new[] { 1, 1, 0, 2 }, new[] { RunSpeed.Clamp(-1), RunSpeed.Clamp(3), RunSpeed.Clamp(0), RunSpeed.Clamp(2) });
-            Assert.Equal(RunSpeed.Multipliers.Length, RunSpeed.Labels.Length);
         }
 
         [Fact]

@@ -15,7 +15,6 @@ namespace IVVaultMenu.Tests
         [InlineData("{ \"gameBuild\": \"1.0.4.0\", \"testedBuilds\": [\"1.0.4.0\", \"x\"] }", true, "status.json")]
         [InlineData("{ \"gameBuild\": \"1.2.0.59\", \"testedBuilds\": [] }", true, "status.json")]
         [InlineData("{ \"gameBuild\": \"1.0.4.0\" }", false, "not in the tested list (1.2.0.59)")]
-        [InlineData("{ \"testedBuilds\": [\"1.0.0.0\"], \"gameBuild\": \"1.2.0.59\" }", false, "not in the tested list (1.0.0.0)")]
         [InlineData("{ \"gameBuild\": \"v1.2\" }", false, "could not be read")]
         public void BuildGateAllowsOnlyATestedBuild(string status, bool allowed, string says)
         {

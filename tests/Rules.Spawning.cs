@@ -244,7 +244,9 @@ namespace IVVaultMenu.Tests
             List<VehicleChoice> cars = VehicleCatalog.Available(VehicleCategory.Cars);
             Assert.Contains(cars, c => c.ModelName == "admiral" && c.DisplayName == "Admiral");
             Assert.DoesNotContain(cars, c => c.ModelName == "airtug");
-            Assert.All(VehicleCatalog.Available(VehicleCategory.Boats), c => Assert.True(new GTA.Model(c.ModelName).isBoat, c.ModelName));
+            List<VehicleChoice> boats = VehicleCatalog.Available(VehicleCategory.Boats);
+            Assert.NotEmpty(boats);
+            Assert.All(boats, c => Assert.True(new GTA.Model(c.ModelName).isBoat, c.ModelName));
         }
 
         [Fact]

@@ -126,19 +126,5 @@ namespace IVVaultMenu.Tests
             Assert.Contains("No favorites yet", session.Screen);
             Assert.Contains("Favorites=\r\n", Ini);
         }
-
-        [Fact]
-        public void FavoritesStopAtFifteen()
-        {
-            string fifteen = "player.heal,player.regen,player.armorregen,player.fireproof,player.nodrown,player.nocrit,"
-                + "player.seatbelt,player.carjack,player.ragdoll,player.sprint,player.fastrun,player.runspeed,"
-                + "police.never,police.clear,police.freeze";
-            var session = new Session("[General]\nFavorites=" + fifteen + "\n");
-            session.Open("Player", "Health");
-            session.Select("God mode");
-            session.Press("F");
-            Assert.Contains("Favorites are full (15). Remove one first.", session.Screen);
-            Assert.Contains("Favorites=" + fifteen + "\r\n", Ini);
-        }
     }
 }

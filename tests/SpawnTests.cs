@@ -135,8 +135,18 @@ namespace IVVaultMenu.Tests
         [Fact]
         public void TheMarkerDrawsTheFootprintInTheVerdictColourAndTheReasonWhenBlocked()
         {
-            var session = new Session();
+            // With the setting off, the previewed vehicle stands and nothing is drawn.
+            var session = new Session(ini: "[General]\nSpawnMarker=False\n");
             session.Open("Vehicles", "Spawner", "Spawn vehicle");
+            session.Run("wait 800");
+            Assert.Equal(2, Seen.Vehicles("ADMIRAL").Length);
+            Assert.Equal(new[] { 0, 0 }, Seen.MarkerPixels(session));
+            session.Press("Back", "Back", "Back");
+            session.Choose("Settings");
+            session.Choose("Show spawn marker");
+            session.Press("Back");
+            foreach (string row in new[] { "Vehicles", "Spawner", "Spawn vehicle" })
+                session.Choose(row);
             session.Run("wait 800");
             int[] safe = Seen.MarkerPixels(session);
             Assert.True(safe[0] > 100, "green pixels: " + safe[0]);
@@ -155,16 +165,6 @@ namespace IVVaultMenu.Tests
             session.Run("wait 300");
             Assert.Equal(new[] { 0, 0 }, Seen.MarkerPixels(session));
             Assert.DoesNotContain("Boats need water", session.Screen);
-        }
-
-        [Fact]
-        public void WithTheMarkerSettingOffNothingIsDrawn()
-        {
-            var session = new Session(ini: "[General]\nSpawnMarker=False\n");
-            session.Open("Vehicles", "Spawner", "Spawn vehicle");
-            session.Run("wait 800");
-            Assert.Equal(2, Seen.Vehicles("ADMIRAL").Length);
-            Assert.Equal(new[] { 0, 0 }, Seen.MarkerPixels(session));
         }
 
         [Fact]

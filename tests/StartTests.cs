@@ -95,9 +95,9 @@ namespace IVVaultMenu.Tests
         public void WelcomeCardShowsOnFirstRunHoldsKeysAndComesBackFromSettings()
         {
             var session = new Session(ini: null);
-            session.Run("wait 2500");
+            session.Run("wait 1200");
             Assert.DoesNotContain("Loaded and ready to go.", session.Screen);
-            session.Run("wait 800");
+            session.Run("wait 2400");
             Assert.Contains("Loaded and ready to go.", session.Screen);
             Assert.False(Game.LocalPlayer.CanControlCharacter);
             session.Press("F5");

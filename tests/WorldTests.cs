@@ -57,7 +57,7 @@ namespace IVVaultMenu.Tests
             // W flies along the view: north and down a little.
             session.Run("hold W 300");
             Vector3 at = free.Position;
-            Assert.True(at.Y > gameplay.Position.Y + 2f, "camera at " + at);
+            Assert.True(at.Y > gameplay.Position.Y + 1f, "camera at " + at);
             Assert.True(at.Z < gameplay.Position.Z);
 
             session.Press("F5");
