@@ -75,6 +75,29 @@ namespace IVVaultMenu.Tests
             Assert.Equal(15, settings.Favorites.Count);
         }
 
+        [Fact]
+        public void TheOldFileGoesOnlyOnceItsSettingsStandInTheNewOne()
+        {
+            LoadFrom(null);
+            string legacy = Path.Combine(MenuSettings.Folder, "IVOverride.ini");
+            File.WriteAllText(legacy, "[General]\nMenuKey=F8\n");
+            // A save that fails (its temporary file cannot be written) keeps the old file.
+            string blocker = MenuSettings.FilePath + ".tmp";
+            Directory.CreateDirectory(blocker);
+            Assert.Equal(Keys.F8, MenuSettings.Load().MenuKey);
+            Assert.True(File.Exists(legacy));
+            // An old file that cannot be read is neither replaced by defaults nor removed.
+            Directory.Delete(blocker);
+            using (new FileStream(legacy, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.Equal(Keys.F5, MenuSettings.Load().MenuKey);
+            Assert.False(File.Exists(MenuSettings.FilePath));
+            Assert.True(File.Exists(legacy));
+
+            Assert.Equal(Keys.F8, MenuSettings.Load().MenuKey);
+            Assert.False(File.Exists(legacy));
+            Assert.Contains("MenuKey=F8", File.ReadAllText(MenuSettings.FilePath));
+        }
+
         [Theory]
         [InlineData("F8", "F8", "", Keys.F8, Keys.LShiftKey, Keys.F)]
         [InlineData("Left Shift", "Left Shift", "", Keys.F5, Keys.LShiftKey, Keys.F)]

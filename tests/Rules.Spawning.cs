@@ -225,11 +225,12 @@ namespace IVVaultMenu.Tests
             Assert.Equal("banshee", entry.Text);
             Assert.True(entry.Type(Keys.P, true));
             Assert.Equal("p", entry.Text);
-            // Backspace ends the highlight: later keys add.
+            // Backspace empties the highlighted name and ends the highlight: later keys add.
             entry.Begin("pcj");
             entry.Backspace();
             entry.Type(Keys.NumPad4, false);
-            Assert.Equal("pc4", entry.Text);
+            entry.Type(Keys.NumPad2, false);
+            Assert.Equal("42", entry.Text);
             entry.Begin(null);
             for (int i = 0; i < 30; i++) entry.Type(Keys.A, false);
             Assert.Equal(ModelNameEntry.MaxLength, entry.Text.Length);

@@ -84,6 +84,18 @@ namespace IVVaultMenu.Tests
             session.Run("wait 300");
             Assert.Single(Seen.Vehicles("ADMIRAL"));
 
+            // Indoors the next car is refused, and Shift+Enter does not force that refusal: it only says why.
+            Seen.Me.Interior = 7;
+            session.Press("Right");
+            session.Run("wait 2800");
+            session.Press("Shift+Enter");
+            session.Run("wait 600");
+            Assert.Empty(Seen.Vehicles("AMBULANCE"));
+            Assert.Contains("Go outside to spawn a vehicle.", session.Screen);
+            Seen.Me.Interior = 0;
+            session.Press("Left");
+            session.Run("wait 800");
+
             session.Press("Shift+Enter");
             session.Run("wait 600");
             Vehicle spawned = Seen.Vehicles("ADMIRAL").Single(v => v != Seen.Admiral);

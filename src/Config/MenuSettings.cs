@@ -57,6 +57,7 @@ namespace JalraNix.IVVaultMenu.Config
         public readonly List<string> Favorites = new List<string>();
         public string[] LegacySlots = new string[SlotCount];
         public readonly List<KeyValuePair<Keys, Keys>> RefusedKeys = new List<KeyValuePair<Keys, Keys>>();
+        private bool _unreadable;
 
         public bool GodMode;
         public bool InfiniteAmmo;
@@ -181,7 +182,8 @@ namespace JalraNix.IVVaultMenu.Config
         /// <summary>
         /// The old file is read only when the new one is absent. It is saved under the new name
         /// before the delete, so a failed delete leaves both files but later starts read the new
-        /// one.
+        /// one. An old file that could not be read, or a save that failed, leaves the old file
+        /// alone for the next start.
         /// </summary>
         public static MenuSettings Load()
         {
@@ -189,9 +191,10 @@ namespace JalraNix.IVVaultMenu.Config
             bool importLegacy = !File.Exists(FilePath) && File.Exists(legacyPath);
             bool repaired;
             MenuSettings settings = Read(importLegacy ? legacyPath : FilePath, out repaired);
-            if (importLegacy)
+            if (importLegacy && !settings._unreadable)
             {
                 settings.Save();
+                if (!File.Exists(FilePath)) return settings;
                 try
                 {
                     File.Delete(legacyPath);
@@ -315,7 +318,7 @@ namespace JalraNix.IVVaultMenu.Config
             {
                 Log.Write(Path.GetFileName(path) + " could not be read, using defaults: " + ex.Message);
                 repaired = false;
-                return new MenuSettings { WelcomeShown = true };
+                return new MenuSettings { WelcomeShown = true, _unreadable = true };
             }
             return settings;
         }

@@ -61,6 +61,7 @@ namespace JalraNix.IVVaultMenu.Core
             {
                 Visible = false;
                 _waiting = false;
+                _immediate = Manual;
                 return false;
             }
             // Once visible, the card stays visible until Close or until play stops.

@@ -52,7 +52,9 @@ namespace JalraNix.IVVaultMenu.Features {
             // Props are counted by trying them on the ped; CountProps puts the worn hat and
             // glasses back.
             foreach (ClothingSlot slot in ClothingSlot.Props) {
-                _propCounts[slot.Id] = CountProps(me, slot.Id);
+                int count = CountProps(me, slot.Id);
+                // A failed clear in CountProps has zeroed both counts; the count it returns is not kept then.
+                _propCounts[slot.Id] = _propsWork ? count : 0;
                 report.Add(Short(slot) + " " + _propCounts[slot.Id]);
             }
             Log.Write("Clothing: model 0x" + model.ToString("X8", CultureInfo.InvariantCulture) + ": " + string.Join(", ", report.ToArray()));

@@ -66,7 +66,7 @@ namespace JalraNix.IVVaultMenu.Features
                 foreach (GTALibrary.Blip blip in Blips(type))
                 {
                     // The waypoint is excluded, so an objective search never returns it.
-                    if (!Usable(blip) || blip.Icon == GTALibrary.BlipIcon.Misc_Waypoint) continue;
+                    if (!Usable(blip) || Safe(() => blip.Icon) == GTALibrary.BlipIcon.Misc_Waypoint) continue;
                     GTALibrary.Vector3 position = blip.Position;
                     if (position.X == 0f && position.Y == 0f) continue;
 

@@ -149,9 +149,9 @@ namespace JalraNix.IVVaultMenu.Localization {
             text.Append("; Save it as <game>\\scripts\\IVVaultMenu\\lang\\<code>.ini, named by language code: de.ini, pt-BR.ini.\r\n");
             text.Append("; Keep {0} placeholders and key names (F5, Enter, Esc) as they are. Empty texts stay English.\r\n");
             text.Append("\r\n[meta]\r\n");
-            text.Append("name = ").Append(name ?? string.Empty).Append("\r\n");
-            text.Append("author = ").Append(author ?? string.Empty).Append("\r\n");
-            text.Append("version = ").Append(version ?? string.Empty).Append("\r\n");
+            text.Append("name = ").Append(Escape(name)).Append("\r\n");
+            text.Append("author = ").Append(Escape(author)).Append("\r\n");
+            text.Append("version = ").Append(Escape(version)).Append("\r\n");
             text.Append("\r\n[strings]\r\n");
             foreach (var pair in english) {
                 string translated;

@@ -90,7 +90,10 @@ namespace JalraNix.IVVaultMenu.Spawning
 
         public void Backspace()
         {
-            // This ends the prefilled state, so later keys append instead of replacing.
+            // A highlighted name is emptied at once. This ends the prefilled state, so later keys
+            // append instead of replacing.
+            if (_prefilled)
+                _text = "";
             _prefilled = false;
             if (_text.Length > 0)
                 _text = _text.Substring(0, _text.Length - 1);

@@ -262,8 +262,9 @@ namespace JalraNix.IVVaultMenu.Spawning
                     Confirm(anyway);
                     return true;
                 case PreviewState.Blocked:
-                    // _anywayAllowed is only set for obstacle verdicts, so water, ground and slope
-                    // refusals can never be forced.
+                    // _anywayAllowed is only set for obstacle verdicts and Block clears it for every
+                    // other refusal, so water, ground, slope, indoors and load refusals can never be
+                    // forced.
                     if (anyway && _anywayAllowed) return SpawnAnyway();
                     if (BlockedMessage != null) _toast.Show(BlockedMessage);
                     // The key counts as handled even when only the reason is shown.
@@ -552,8 +553,8 @@ namespace JalraNix.IVVaultMenu.Spawning
         }
 
         /// <summary>
-        /// Waits for the typed model to load, then spawns it. Releases the model when
-        /// nothing was spawned.
+        /// Waits for the typed model to load, then spawns it. Releases the model once the
+        /// spawn is done, whatever came of it.
         /// </summary>
         public bool UpdateTyped(Ped me)
         {
@@ -578,13 +579,13 @@ namespace JalraNix.IVVaultMenu.Spawning
 
             string modelName = _typedModel;
             bool anyway = _typedAnyway;
-            // Cleared before spawning so CancelTyped cannot release the model as well. A spawn
-            // that delivered nothing releases it just below.
+            // Cleared before spawning so CancelTyped cannot release the model as well. It is
+            // released just below, whether the spawn delivered a vehicle or not.
             _typedModel = null;
             _player = me;
             Finished = false;
             SpawnTyped(new Model(modelName), anyway, me);
-            if (!Finished) ReleaseModel(modelName);
+            ReleaseModel(modelName);
             return Finished;
         }
 
@@ -910,6 +911,8 @@ namespace JalraNix.IVVaultMenu.Spawning
 
         private void Block(string message)
         {
+            // Every refusal starts without spawn-anyway; Show allows it again for an obstacle.
+            _anywayAllowed = false;
             BlockedMessage = message;
             _toast.Show(message);
         }

@@ -93,8 +93,7 @@ namespace GTA.Native
                 case "GET_NUMBER_OF_CHAR_TEXTURE_VARIATIONS":
                     return Arg<Ped>(a, 0).Skin.Component[(PedComponent)I(a, 1)].isValid(I(a, 2), 0) ? value.PedComponent.Textures : 0;
                 case "GET_INTERIOR_FROM_CHAR":
-                    Arg<Ped>(a, 0);
-                    Out(a, 1).Value = 0;
+                    Out(a, 1).Value = Arg<Ped>(a, 0).Interior;
                     return null;
                 case "SET_CHAR_DROWNS_IN_WATER":
                     Arg<Ped>(a, 0).DrownsInWater = B(a, 1);

@@ -58,6 +58,8 @@ namespace GTA
         public bool CanBeDraggedOutOfVehicle { get; set; } = true;
         public bool CanBeKnockedOffBike { get; set; } = true;
         public bool isOnFire { get; set; }
+        // The interior GET_INTERIOR_FROM_CHAR reports: 0 outdoors.
+        public int Interior { get; set; }
         public bool isRequiredForMission { get; set; }
         public bool HelmetForced { get; private set; }
         public int RagdollMs { get; private set; }
