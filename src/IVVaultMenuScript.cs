@@ -467,7 +467,7 @@ namespace JalraNix.IVVaultMenu
                 _typedSpawn.EndEntry();
             if (_myLocationsMenu != null && _myLocationsMenu.EntryActive)
                 _myLocationsMenu.EndEntry();
-            _settings.MenuKey = Keys.F5;
+            _settings.MenuKey = KeyBindings.DefaultMenuKey;
             _settings.Save();
             _settingsMenu.ShowMenuKey();
             if (!Menu.IsAnyMenuOpen(this))

@@ -23,16 +23,16 @@ namespace JalraNix.IVVaultMenu.Config
         private const int MinTeleportTimeoutMs = 500;
         private const int MaxTeleportTimeoutMs = 10000;
         private const float DefaultBoatSearchMeters = 30f;
-        private const int MaxFavorites = 15;
+        private const int MaxFavorites = FavoriteList.Max;
 
         /// <summary>
         /// Set this before Load or Save; both file paths are built from it.
         /// </summary>
         public static string Folder = "";
 
-        public Keys MenuKey = Keys.F5;
-        public Keys SpeedBoostKey = Keys.LShiftKey;
-        public Keys FavoritesKey = Keys.F;
+        public Keys MenuKey = KeyBindings.DefaultMenuKey;
+        public Keys SpeedBoostKey = KeyBindings.DefaultBoostKey;
+        public Keys FavoritesKey = KeyBindings.DefaultFavoritesKey;
         public bool RememberToggles;
         public string Language = "en";
         public bool AchievementNoticeShown;
@@ -47,12 +47,12 @@ namespace JalraNix.IVVaultMenu.Config
         public bool SpawnDebug;
         public int TeleportTimeoutMs = DefaultTeleportTimeoutMs;
         public bool UseCommunityOverrides;
-        public int RunSpeed = 1;
-        public int BoostLevel = 1;
+        public int RunSpeed = Features.RunSpeed.DefaultIndex;
+        public int BoostLevel = Features.BoostLevel.DefaultIndex;
         public int TimelapseSpeed;
         public SpeedUnit SpeedUnit;
         public WeatherChange WeatherChange;
-        public int FreeCamSpeed = 1;
+        public int FreeCamSpeed = Features.FreeCamSpeed.DefaultIndex;
         public bool FreeCamHideHud = true;
         public readonly List<string> Favorites = new List<string>();
         public string[] LegacySlots = new string[SlotCount];
@@ -73,9 +73,9 @@ namespace JalraNix.IVVaultMenu.Config
         public bool FreezeTime;
         public int TimeSpeed = 1;
         public bool SlowMotion;
-        public int TrafficDensity = 2;
-        public int PedDensity = 2;
-        public int ParkedDensity = 2;
+        public int TrafficDensity = Features.Density.Normal;
+        public int PedDensity = Features.Density.Normal;
+        public int ParkedDensity = Features.Density.Normal;
         public bool HideHud;
         public bool ShowCoordinates;
         public bool HealthRegen;
@@ -111,8 +111,8 @@ namespace JalraNix.IVVaultMenu.Config
             ToggleField.Flag("FreezeTime", s => s.FreezeTime, (s, v) => s.FreezeTime = v),
             ToggleField.Number("TimeSpeed", 1, s => s.TimeSpeed, (s, v) => s.TimeSpeed = v),
             ToggleField.Flag("SlowMotion", s => s.SlowMotion, (s, v) => s.SlowMotion = v),
-            ToggleField.Number("TrafficDensity", 2, s => s.TrafficDensity, (s, v) => s.TrafficDensity = v),
-            ToggleField.Number("PedDensity", 2, s => s.PedDensity, (s, v) => s.PedDensity = v),
+            ToggleField.Number("TrafficDensity", Features.Density.Normal, s => s.TrafficDensity, (s, v) => s.TrafficDensity = v),
+            ToggleField.Number("PedDensity", Features.Density.Normal, s => s.PedDensity, (s, v) => s.PedDensity = v),
             ToggleField.Flag("HideHud", s => s.HideHud, (s, v) => s.HideHud = v),
             ToggleField.Flag("ShowCoordinates", s => s.ShowCoordinates, (s, v) => s.ShowCoordinates = v),
             ToggleField.Flag("HealthRegen", s => s.HealthRegen, (s, v) => s.HealthRegen = v),
@@ -131,7 +131,7 @@ namespace JalraNix.IVVaultMenu.Config
             ToggleField.Flag("SyncClock", s => s.SyncClock, (s, v) => s.SyncClock = v),
             ToggleField.Flag("Timelapse", s => s.Timelapse, (s, v) => s.Timelapse = v),
             ToggleField.Flag("ZeroGravity", s => s.ZeroGravity, (s, v) => s.ZeroGravity = v),
-            ToggleField.Number("ParkedDensity", 2, s => s.ParkedDensity, (s, v) => s.ParkedDensity = v),
+            ToggleField.Number("ParkedDensity", Features.Density.Normal, s => s.ParkedDensity, (s, v) => s.ParkedDensity = v),
         };
 
         public MenuSettings()
@@ -227,39 +227,39 @@ namespace JalraNix.IVVaultMenu.Config
                 if (!File.Exists(path)) return settings;
                 IniFile ini = IniFile.Read(path);
 
-                repaired |= settings.ReadKey(ini, "MenuKey", Keys.F5, out settings.MenuKey);
-                repaired |= settings.ReadKey(ini, "SpeedBoostKey", Keys.LShiftKey, out settings.SpeedBoostKey);
+                repaired |= settings.ReadKey(ini, "MenuKey", KeyBindings.DefaultMenuKey, out settings.MenuKey);
+                repaired |= settings.ReadKey(ini, "SpeedBoostKey", KeyBindings.DefaultBoostKey, out settings.SpeedBoostKey);
                 // A file without FavoritesKey keeps F and is not counted as a repair.
                 if (!string.IsNullOrEmpty(ini.Get(General, "FavoritesKey")))
-                    repaired |= settings.ReadKey(ini, "FavoritesKey", Keys.F, out settings.FavoritesKey);
+                    repaired |= settings.ReadKey(ini, "FavoritesKey", KeyBindings.DefaultFavoritesKey, out settings.FavoritesKey);
 
                 // SpeedBoostKey is reset first; MenuKey goes back to F5 only when it is LShiftKey
                 // itself. Example: both LShiftKey gives F5 and LShiftKey.
                 if (settings.SpeedBoostKey == settings.MenuKey)
                 {
                     Log.Write("SpeedBoostKey is the same as MenuKey (" + KeyBindings.Name(settings.MenuKey) + "), using the defaults");
-                    settings.SpeedBoostKey = Keys.LShiftKey;
-                    if (settings.MenuKey == settings.SpeedBoostKey) settings.MenuKey = Keys.F5;
+                    settings.SpeedBoostKey = KeyBindings.DefaultBoostKey;
+                    if (settings.MenuKey == settings.SpeedBoostKey) settings.MenuKey = KeyBindings.DefaultMenuKey;
                     repaired = true;
                 }
                 // Checked after the fix above, so the comparison uses the final menu and boost
                 // keys.
                 if (settings.FavoritesKey == settings.MenuKey || settings.FavoritesKey == settings.SpeedBoostKey)
                 {
-                    Log.Write("FavoritesKey " + KeyBindings.Name(settings.FavoritesKey) + " clashes with another key, using " + KeyBindings.Name(Keys.F));
-                    settings.FavoritesKey = Keys.F;
+                    Log.Write("FavoritesKey " + KeyBindings.Name(settings.FavoritesKey) + " clashes with another key, using " + KeyBindings.Name(KeyBindings.DefaultFavoritesKey));
+                    settings.FavoritesKey = KeyBindings.DefaultFavoritesKey;
                     repaired = true;
                 }
 
                 settings.RememberToggles = ini.GetBool(General, "RememberToggles", false);
                 settings.Language = Localization.LanguageCode.NormalizeSetting(ini.GetString(General, "Language", "en"));
                 settings.UseCommunityOverrides = ini.GetBool(General, "UseCommunityOverrides", false);
-                settings.RunSpeed = Features.RunSpeed.Clamp(ini.GetInt(General, "RunSpeed", 1));
-                settings.BoostLevel = Features.BoostLevel.Clamp(ini.GetInt(General, "BoostLevel", 1));
+                settings.RunSpeed = Features.RunSpeed.Clamp(ini.GetInt(General, "RunSpeed", Features.RunSpeed.DefaultIndex));
+                settings.BoostLevel = Features.BoostLevel.Clamp(ini.GetInt(General, "BoostLevel", Features.BoostLevel.DefaultIndex));
                 settings.TimelapseSpeed = Features.ClockRules.ClampTimelapse(ini.GetInt(General, "TimelapseSpeed", 0));
                 settings.SpeedUnit = ParseUnit(ini.GetString(General, "SpeedUnit", "Auto"));
                 settings.WeatherChange = ParseWeatherChange(ini.GetString(General, "WeatherChange", "Instant"));
-                settings.FreeCamSpeed = Features.FreeCamSpeed.Clamp(ini.GetInt(General, "FreeCamSpeed", 1));
+                settings.FreeCamSpeed = Features.FreeCamSpeed.Clamp(ini.GetInt(General, "FreeCamSpeed", Features.FreeCamSpeed.DefaultIndex));
                 settings.FreeCamHideHud = ini.GetBool(General, "FreeCamHideHud", true);
 
                 // Entries are trimmed. Retired names are dropped and mark a repair, so the rewrite

@@ -24,16 +24,16 @@ namespace JalraNix.IVVaultMenu.Core
         {
             // Each drawn size must equal its measurer's size (26, 24, 32, 20), or fitted text will
             // be measured at one size and drawn at another. Toast has no measurer.
-            Item = NewFont(gdiFamily, 26f, FontEffect.None);
-            Description = NewFont(gdiFamily, 24f, FontEffect.None);
+            Item = NewFont(gdiFamily, Theme.ItemHeight, FontEffect.None);
+            Description = NewFont(gdiFamily, Theme.DescriptionHeight, FontEffect.None);
             Toast = NewFont(gdiFamily, 26f, FontEffect.Shadow);
-            Title = NewFont(gdiFamily, 32f, FontEffect.None);
-            Small = NewFont(gdiFamily, 20f, FontEffect.None);
+            Title = NewFont(gdiFamily, Theme.TitleHeight, FontEffect.None);
+            Small = NewFont(gdiFamily, Theme.SmallHeight, FontEffect.None);
 
-            ItemFit = new TextFit(measureFamily, 26f);
-            DescriptionFit = new TextFit(measureFamily, 24f);
-            TitleFit = new TextFit(measureFamily, 32f);
-            SmallFit = new TextFit(measureFamily, 20f);
+            ItemFit = new TextFit(measureFamily, Theme.ItemHeight);
+            DescriptionFit = new TextFit(measureFamily, Theme.DescriptionHeight);
+            TitleFit = new TextFit(measureFamily, Theme.TitleHeight);
+            SmallFit = new TextFit(measureFamily, Theme.SmallHeight);
         }
 
         private static Font NewFont(string family, float height, FontEffect effect)

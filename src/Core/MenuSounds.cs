@@ -12,7 +12,7 @@ namespace JalraNix.IVVaultMenu.Core
         /// An empty slot. IdFor stores only ids of 0 or more, so this never collides with an id the
         /// engine handed out or with FireAndForget.
         /// </summary>
-        private const int NoId = -2147483648;
+        private const int NoId = int.MinValue;
 
         public const int MinGapMs = 50;
         public const int CountLogEvery = 100;

@@ -37,7 +37,7 @@ namespace JalraNix.IVVaultMenu.Core
             {
                 // An unbounded size with SingleLine measures the whole string on one line.
                 width = TextRenderer.MeasureText(text, _font, new Size(int.MaxValue, int.MaxValue),
-                    TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.NoPadding).Width;
+                    Flags).Width;
                 _widths[text] = width;
             }
             return width;

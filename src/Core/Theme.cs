@@ -40,9 +40,9 @@ namespace JalraNix.IVVaultMenu.Core
         public static void Load(string folder)
         {
             // Segoe UI is built first so the Latin fallback can share this same FontSet instance.
-            _cyrillic = new FontSet("Segoe UI", new FontFamily("Segoe UI"));
+            _cyrillic = new FontSet(Fonts.SegoeUi, new FontFamily(Fonts.SegoeUi));
 
-            string path = Path.Combine(folder, "SpaceGrotesk-Medium.ttf");
+            string path = Path.Combine(folder, Fonts.SpaceGroteskFile);
             bool loaded = Fonts.LoadPrivate(path);
             FontFamily measured = null;
             if (loaded)
@@ -52,7 +52,7 @@ namespace JalraNix.IVVaultMenu.Core
             }
             if (measured != null)
             {
-                _latin = new FontSet("Space Grotesk Medium", measured);
+                _latin = new FontSet(Fonts.SpaceGrotesk, measured);
                 Log.Write("Space Grotesk Medium loaded privately");
             }
             else

@@ -11,8 +11,7 @@ namespace JalraNix.IVVaultMenu.Core
     {
         /// <summary>
         /// All positions are pixels from the card's top-left corner. 640 minus 24 on each side
-        /// leaves the 592 content width; 616 is the right inset and 24 the left edge, both used as
-        /// literals below.
+        /// leaves the 592 content width; 616 is the right inset, used as a literal below.
         /// </summary>
         public const float Width = 640f;
         public const float Padding = 24f;
@@ -68,64 +67,63 @@ namespace JalraNix.IVVaultMenu.Core
             layout.Title = new WelcomeLine(layout.One(text.Title, title, tw), new RectangleF(tx, 26, tw, WelcomeLayout.TitleHeight));
             layout.Subtitle = new WelcomeLine(layout.One(text.Subtitle, small, tw), new RectangleF(tx, 26 + WelcomeLayout.TitleHeight, tw, WelcomeLayout.SubtitleHeight));
 
-            // The ready lines start at 24 + 64 + 18 = 106, below the logo. The literal 2 matches
-            // ReadyLines.
+            // The ready lines start at 24 + 64 + 18 = 106, below the logo.
             float ready = 24 + WelcomeLayout.LogoSize + 18;
-            foreach (string line in layout.Lines(text.Ready, item, 592, 2))
+            foreach (string line in layout.Lines(text.Ready, item, 592, ReadyLines))
             {
-                layout.Ready.Add(new WelcomeLine(line, new RectangleF(24, ready, 592, WelcomeLayout.ReadyHeight)));
+                layout.Ready.Add(new WelcomeLine(line, new RectangleF(p, ready, 592, WelcomeLayout.ReadyHeight)));
                 ready += WelcomeLayout.ReadyHeight;
             }
             float y = ready + 6;
             foreach (string check in text.Checks)
             {
                 // The mark is centred in its 30 px row: (30 - 16) / 2 = 7 down.
-                layout.CheckMarks.Add(new RectangleF(24, y + (WelcomeLayout.CheckHeight - WelcomeLayout.CheckMarkSize) / 2, WelcomeLayout.CheckMarkSize, WelcomeLayout.CheckMarkSize));
-                layout.Checks.Add(new WelcomeLine(layout.One(check, body, 592 - WelcomeLayout.CheckIndent), new RectangleF(24 + WelcomeLayout.CheckIndent, y, 592 - WelcomeLayout.CheckIndent, WelcomeLayout.CheckHeight)));
+                layout.CheckMarks.Add(new RectangleF(p, y + (WelcomeLayout.CheckHeight - WelcomeLayout.CheckMarkSize) / 2, WelcomeLayout.CheckMarkSize, WelcomeLayout.CheckMarkSize));
+                layout.Checks.Add(new WelcomeLine(layout.One(check, body, 592 - WelcomeLayout.CheckIndent), new RectangleF(p + WelcomeLayout.CheckIndent, y, 592 - WelcomeLayout.CheckIndent, WelcomeLayout.CheckHeight)));
                 y += WelcomeLayout.CheckHeight;
             }
             y += BoxInset;
             // The cap is the label width plus 22, but at least 44: a 30 px label gives 52.
             float capWidth = Math.Max(MinKeyCap, item(text.Key) + 22);
-            float contentX = 24 + BoxInset + capWidth + BoxInset;
+            float contentX = p + BoxInset + capWidth + BoxInset;
             // With a 52 px cap, contentX is 24 + 14 + 52 + 14 = 104, and the hint gets 618 - 104 -
             // 16 = 498.
             float contentWidth = 618 - contentX - 16;
-            List<string> hint = layout.Lines(text.KeyHint, body, contentWidth, 2);
+            List<string> hint = layout.Lines(text.KeyHint, body, contentWidth, HintLines);
             // 28 px per hint line plus 22, never below 58: one line gives 58, two give 78.
-            float boxHeight = Math.Max(WelcomeLayout.MinBox, hint.Count * 28 + 22);
-            layout.KeyBox = new RectangleF(24, y, 592, boxHeight);
-            layout.KeyCap = new WelcomeLine(text.Key, new RectangleF(24 + BoxInset, y + (boxHeight - WelcomeLayout.KeyCapHeight) / 2, capWidth, WelcomeLayout.KeyCapHeight));
+            float boxHeight = Math.Max(WelcomeLayout.MinBox, hint.Count * WelcomeLayout.HintHeight + 22);
+            layout.KeyBox = new RectangleF(p, y, 592, boxHeight);
+            layout.KeyCap = new WelcomeLine(text.Key, new RectangleF(p + BoxInset, y + (boxHeight - WelcomeLayout.KeyCapHeight) / 2, capWidth, WelcomeLayout.KeyCapHeight));
             // The hint lines are centred vertically in the box.
-            float hintTop = y + (boxHeight - hint.Count * 28) / 2;
+            float hintTop = y + (boxHeight - hint.Count * WelcomeLayout.HintHeight) / 2;
             foreach (string line in hint)
             {
-                layout.Hint.Add(new WelcomeLine(line, new RectangleF(contentX, hintTop, contentWidth, 28)));
-                hintTop += 28;
+                layout.Hint.Add(new WelcomeLine(line, new RectangleF(contentX, hintTop, contentWidth, WelcomeLayout.HintHeight)));
+                hintTop += WelcomeLayout.HintHeight;
             }
             y += boxHeight + 18;
 
             float buttonWidth = item(text.Button) + 2;
             // The key label is always "Enter", measured with the small font.
-            float buttonKeyBox = small("Enter") + BoxInset;
+            float buttonKeyBox = small(WelcomeText.ButtonKey) + BoxInset;
             // 18 left padding, the label, a 12 gap, the key box and 12 right padding.
             float buttonWidthTotal = 18 + buttonWidth + 12 + buttonKeyBox + 12;
             float buttonX = 616 - buttonWidthTotal;                    // right edge at the panel's inset
             float footerWidth = buttonX - 16 - p;
-            var footer = layout.Lines(text.Footer, small, footerWidth, 2);
+            var footer = layout.Lines(text.Footer, small, footerWidth, FooterLines);
             // The row is as tall as the button or the footer lines at 24 each, whichever is
             // taller; both are centred in it. Two footer lines give 48, so the button sits 3 px
             // down.
-            float buttonHeight = Math.Max(WelcomeLayout.ButtonHeight, footer.Count * 24);
+            float buttonHeight = Math.Max(WelcomeLayout.ButtonHeight, footer.Count * WelcomeLayout.FooterHeight);
             float buttonTop = y + (buttonHeight - WelcomeLayout.ButtonHeight) / 2;
             layout.Button = new RectangleF(buttonX, buttonTop, buttonWidthTotal, WelcomeLayout.ButtonHeight);
             layout.ButtonLabel = new WelcomeLine(text.Button, new RectangleF(buttonX + 18, buttonTop, buttonWidth, WelcomeLayout.ButtonHeight));
-            layout.ButtonKey = new WelcomeLine("Enter", new RectangleF(buttonX + 18 + buttonWidth + 12, buttonTop + 9, buttonKeyBox, WelcomeLayout.ButtonKeyHeight));
-            float footerY = y + (buttonHeight - footer.Count * WelcomeLayout.ButtonKeyHeight) / 2;
+            layout.ButtonKey = new WelcomeLine(WelcomeText.ButtonKey, new RectangleF(buttonX + 18 + buttonWidth + 12, buttonTop + 9, buttonKeyBox, WelcomeLayout.ButtonKeyHeight));
+            float footerY = y + (buttonHeight - footer.Count * WelcomeLayout.FooterHeight) / 2;
             foreach (string line in footer)
             {
-                layout.Footer.Add(new WelcomeLine(line, new RectangleF(p, footerY, footerWidth, WelcomeLayout.ButtonKeyHeight)));
-                footerY += WelcomeLayout.ButtonKeyHeight;
+                layout.Footer.Add(new WelcomeLine(line, new RectangleF(p, footerY, footerWidth, WelcomeLayout.FooterHeight)));
+                footerY += WelcomeLayout.FooterHeight;
             }
             y += buttonHeight + 24;
 
@@ -161,9 +159,9 @@ namespace JalraNix.IVVaultMenu.Core
             }
             for (int i = 0; i < lines.Count; i++)
             {
-                bool l;
-                lines[i] = TextFit.Ellipsize(lines[i], width, (int)maxWidth, out l);
-                cut |= l;
+                bool lineCut;
+                lines[i] = TextFit.Ellipsize(lines[i], width, (int)maxWidth, out lineCut);
+                cut |= lineCut;
             }
             if (cut) Problems.Add(text);   // Too many lines collapses the overflow onto the last one; Too wide cuts that line
             return lines;
