@@ -7,8 +7,8 @@ namespace JalraNix.IVVaultMenu.Features {
         /// </summary>
         public const float NormalMsPerMinute = 2000f;
 
-        const float SlowMsPerMinute = 2000f * 4f;
-        const float FastMsPerMinute = 2000f / 10f;
+        const float SlowMsPerMinute = NormalMsPerMinute * 4f;
+        const float FastMsPerMinute = NormalMsPerMinute / 10f;
         const float MinutesPerDay = 1440f;
 
         public static readonly int[] TimelapseFactors = { 2, 5, 10 };

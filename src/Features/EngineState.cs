@@ -42,7 +42,7 @@ namespace JalraNix.IVVaultMenu.Features {
         public static int? ParseMax(string note) {
             int value;
             // NumberStyles.None rejects signs and inner spaces, so only plain digits 0 to 6 count.
-            return String.IsNullOrEmpty(note) || !int.TryParse(note.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out value) || value > 6 ? (int?)null : value;
+            return String.IsNullOrEmpty(note) || !int.TryParse(note.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out value) || value > WantedLevel.Max ? (int?)null : value;
         }
     }
 

@@ -165,9 +165,9 @@ namespace JalraNix.IVVaultMenu.Features
 
             // The French and Russian names come after the heading so that
             // they are optional.
-            int name4 = at + 4;
-            if (fields.Length > name4 && fields[name4].Length > 0) entry.NameFr = fields[name4];
-            if (fields.Length > name4 + 1 && fields[name4 + 1].Length > 0) entry.NameRu = fields[name4 + 1];
+            int frenchAt = at + 4;
+            if (fields.Length > frenchAt && fields[frenchAt].Length > 0) entry.NameFr = fields[frenchAt];
+            if (fields.Length > frenchAt + 1 && fields[frenchAt + 1].Length > 0) entry.NameRu = fields[frenchAt + 1];
             return entry;
         }
 

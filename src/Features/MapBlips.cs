@@ -1,5 +1,4 @@
 using System;
-using GTALibrary = GTA;
 using JalraNix.IVVaultMenu.Core;
 
 namespace JalraNix.IVVaultMenu.Features
@@ -10,26 +9,26 @@ namespace JalraNix.IVVaultMenu.Features
     internal static class MapBlips
     {
         /// <summary>The kinds of blip an objective can be.</summary>
-        private static readonly GTALibrary.BlipType[] ObjectiveTypes =
+        private static readonly GTA.BlipType[] ObjectiveTypes =
         {
-            GTALibrary.BlipType.Coord,
-            GTALibrary.BlipType.Car,
-            GTALibrary.BlipType.Char,
-            GTALibrary.BlipType.Object,
-            GTALibrary.BlipType.Pickup,
+            GTA.BlipType.Coord,
+            GTA.BlipType.Car,
+            GTA.BlipType.Char,
+            GTA.BlipType.Object,
+            GTA.BlipType.Pickup,
         };
 
         /// <summary>
         /// The map's waypoint. Game.GetWaypoint is asked first; only when it
         /// finds none is a coordinate blip with the waypoint icon looked for.
         /// </summary>
-        public static bool TryGetWaypoint(out GTALibrary.Vector3 target, out string how)
+        public static bool TryGetWaypoint(out GTA.Vector3 target, out string how)
         {
-            target = new GTALibrary.Vector3();
-            GTALibrary.Blip blip = null;
+            target = new GTA.Vector3();
+            GTA.Blip blip = null;
             how = "Game.GetWaypoint";
             // A failing GetWaypoint is logged and the code falls through to the blip search.
-            try { blip = GTALibrary.Game.GetWaypoint(); }
+            try { blip = GTA.Game.GetWaypoint(); }
             catch (Exception exception) { Log.Write("Game.GetWaypoint failed: " + exception.Message); }
 
             // A blip that is null or no longer exists counts as no waypoint.
@@ -38,8 +37,8 @@ namespace JalraNix.IVVaultMenu.Features
                 how = "coordinate blip with the waypoint icon";
                 blip = null;
                 // The first waypoint-icon blip found is taken. Distance does not matter here.
-                foreach (GTALibrary.Blip b in Blips(GTALibrary.BlipType.Coord))
-                    if (Usable(b) && b.Icon == GTALibrary.BlipIcon.Misc_Waypoint) { blip = b; break; }
+                foreach (GTA.Blip b in Blips(GTA.BlipType.Coord))
+                    if (Usable(b) && b.Icon == GTA.BlipIcon.Misc_Waypoint) { blip = b; break; }
             }
             if (blip == null) { how = "none found"; return false; }
             target = blip.Position;
@@ -54,20 +53,20 @@ namespace JalraNix.IVVaultMenu.Features
         /// objective icon is preferred, and a yellow or orange one is taken
         /// otherwise, the nearest one either way.
         /// </summary>
-        public static bool TryGetObjective(GTALibrary.Vector3 from, out GTALibrary.Vector3 target, out string how)
+        public static bool TryGetObjective(GTA.Vector3 from, out GTA.Vector3 target, out string how)
         {
-            target = new GTALibrary.Vector3();
+            target = new GTA.Vector3();
             how = null;
-            GTALibrary.Blip best = null;
-            GTALibrary.Blip fallback = null;
+            GTA.Blip best = null;
+            GTA.Blip fallback = null;
             float bestDistance = float.MaxValue;
             float fallbackDistance = float.MaxValue;
-            foreach (GTALibrary.BlipType type in ObjectiveTypes)
-                foreach (GTALibrary.Blip blip in Blips(type))
+            foreach (GTA.BlipType type in ObjectiveTypes)
+                foreach (GTA.Blip blip in Blips(type))
                 {
                     // The waypoint is excluded, so an objective search never returns it.
-                    if (!Usable(blip) || Safe(() => blip.Icon) == GTALibrary.BlipIcon.Misc_Waypoint) continue;
-                    GTALibrary.Vector3 position = blip.Position;
+                    if (!Usable(blip) || Safe(() => blip.Icon) == GTA.BlipIcon.Misc_Waypoint) continue;
+                    GTA.Vector3 position = blip.Position;
                     if (position.X == 0f && position.Y == 0f) continue;
 
                     float distance = position.DistanceTo(from);
@@ -75,11 +74,11 @@ namespace JalraNix.IVVaultMenu.Features
                     // yellow or orange blip is nearer. Ties keep the one found first, following
                     // the order of ObjectiveTypes.
                     if (IsObjectiveIcon(Safe(() => blip.Icon)) && distance < bestDistance) { bestDistance = distance; best = blip; }
-                    GTALibrary.BlipColor colour = Safe(() => blip.Color);
-                    if ((colour == GTALibrary.BlipColor.Yellow || colour == GTALibrary.BlipColor.Orange)
+                    GTA.BlipColor colour = Safe(() => blip.Color);
+                    if ((colour == GTA.BlipColor.Yellow || colour == GTA.BlipColor.Orange)
                         && distance < fallbackDistance) { fallbackDistance = distance; fallback = blip; }
                 }
-            GTALibrary.Blip chosen = best ?? fallback;
+            GTA.Blip chosen = best ?? fallback;
             if (chosen == null) return false;
             target = chosen.Position;
             how = (best != null ? "objective icon " + chosen.Icon : "yellow blip") + ", " + chosen.Type;
@@ -87,24 +86,24 @@ namespace JalraNix.IVVaultMenu.Features
         }
 
         // The destination and objective icons.
-        private static bool IsObjectiveIcon(GTALibrary.BlipIcon icon)
+        private static bool IsObjectiveIcon(GTA.BlipIcon icon)
         {
-            return icon == GTALibrary.BlipIcon.Misc_Destination
-                || icon == GTALibrary.BlipIcon.Misc_Destination1
-                || icon == GTALibrary.BlipIcon.Misc_Destination2
-                || icon == GTALibrary.BlipIcon.Misc_Objective
-                || icon == GTALibrary.BlipIcon.Misc_Objective1
-                || icon == GTALibrary.BlipIcon.Misc_Objective2;
+            return icon == GTA.BlipIcon.Misc_Destination
+                || icon == GTA.BlipIcon.Misc_Destination1
+                || icon == GTA.BlipIcon.Misc_Destination2
+                || icon == GTA.BlipIcon.Misc_Objective
+                || icon == GTA.BlipIcon.Misc_Objective1
+                || icon == GTA.BlipIcon.Misc_Objective2;
         }
 
-        private static GTALibrary.Blip[] Blips(GTALibrary.BlipType type)
+        private static GTA.Blip[] Blips(GTA.BlipType type)
         {
             // A null result becomes an empty array, so the loops need no null check.
-            try { return GTALibrary.Blip.GetAllBlipsOfType(type) ?? new GTALibrary.Blip[0]; }
-            catch (Exception exception) { Log.Write("Reading " + type + " blips failed: " + exception.Message); return new GTALibrary.Blip[0]; }
+            try { return GTA.Blip.GetAllBlipsOfType(type) ?? new GTA.Blip[0]; }
+            catch (Exception exception) { Log.Write("Reading " + type + " blips failed: " + exception.Message); return new GTA.Blip[0]; }
         }
 
-        private static bool Usable(GTALibrary.Blip blip)
+        private static bool Usable(GTA.Blip blip)
         {
             return blip != null && blip.Exists();
         }

@@ -39,8 +39,7 @@ namespace JalraNix.IVVaultMenu.Features
         /// <summary>Sets the balance to exactly amount (range validated upstream).</summary>
         public void Set(int amount)
         {
-            GTA.Player player = GTA.Game.LocalPlayer;
-            player.Money = amount;
+            GTA.Game.LocalPlayer.Money = amount;
             _toast.Say("toast.money.set", MoneyMath.Format(amount));
             Log.Write("Money set to $" + amount);
         }

@@ -61,9 +61,9 @@ namespace JalraNix.IVVaultMenu.Features
             {
                 // Invincible is written every frame, and health below 100 is raised back to 100.
                 me.Invincible = true;
-                if (me.Health < 100)
+                if (me.Health < GameHelpers.FullHealth)
                 {
-                    me.Health = 100;
+                    me.Health = GameHelpers.FullHealth;
                 }
             }
 
@@ -77,13 +77,13 @@ namespace JalraNix.IVVaultMenu.Features
                 if (!me.isDead)
                 {
                     // Health above 0 is required, so regeneration never raises a ped from zero.
-                    if (_settings.HealthRegen && me.Health > 0 && me.Health < 100)
+                    if (_settings.HealthRegen && me.Health > 0 && me.Health < GameHelpers.FullHealth)
                     {
-                        me.Health = Math.Min(100, me.Health + RegenPoints);
+                        me.Health = Math.Min(GameHelpers.FullHealth, me.Health + RegenPoints);
                     }
-                    if (_settings.ArmorRegen && me.Armor < 100)
+                    if (_settings.ArmorRegen && me.Armor < GameHelpers.FullArmor)
                     {
-                        me.Armor = Math.Min(100, me.Armor + RegenPoints);
+                        me.Armor = Math.Min(GameHelpers.FullArmor, me.Armor + RegenPoints);
                     }
                 }
             }
@@ -129,7 +129,7 @@ namespace JalraNix.IVVaultMenu.Features
             if (on)
             {
                 // Health is set only when turning on; turning off leaves health as it is.
-                me.Health = 100;
+                me.Health = GameHelpers.FullHealth;
             }
         }
 
@@ -140,8 +140,8 @@ namespace JalraNix.IVVaultMenu.Features
             {
                 return;
             }
-            me.Health = 100;
-            me.Armor = 100;
+            me.Health = GameHelpers.FullHealth;
+            me.Armor = GameHelpers.FullArmor;
             _toast.Say("toast.healed");
         }
 
@@ -363,9 +363,9 @@ namespace JalraNix.IVVaultMenu.Features
             try
             {
                 Core.Natives.SetMoveSpeed(me, multiplier);
-                // The exact comparison holds for the 1.0f literal passed on reset. Only non-normal
+                // The exact comparison holds for the NormalMoveSpeed passed on reset. Only non-normal
                 // speeds are marked.
-                if (multiplier != 1f)
+                if (multiplier != NormalMoveSpeed)
                 {
                     _engine.Mark("movespeed");
                 }

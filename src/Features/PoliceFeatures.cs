@@ -467,7 +467,7 @@ namespace JalraNix.IVVaultMenu.Features
             }
             TakeOverMax();
             // 6 is GTA IV's highest star count.
-            SetMax(6);
+            SetMax(WantedLevel.Max);
         }
 
         /// <summary>

@@ -29,8 +29,6 @@ namespace JalraNix.IVVaultMenu.Features
                     return new LandingResult { Verdict = Landing.Blocked };
             }
 
-            const float maxStepUp = 1.5f;
-
             // Then the destination itself.
             float x = fromX + forwardX * distance;
             float y = fromY + forwardY * distance;
@@ -38,12 +36,12 @@ namespace JalraNix.IVVaultMenu.Features
                 return new LandingResult { Verdict = Landing.Blocked };
 
             // Read both answers so the choice between ground and water is made here.
-            float? ground = probe.Ground(x, y, feetZ + maxStepUp);
-            float? water = probe.Water(x, y, feetZ + maxStepUp);
+            float? ground = probe.Ground(x, y, feetZ + MaxStepUp);
+            float? water = probe.Water(x, y, feetZ + MaxStepUp);
 
             // Water above the ground and no higher than a step to climb wins.
             if (water.HasValue && (!ground.HasValue || water.Value > ground.Value)
-                               && water.Value <= feetZ + maxStepUp)
+                               && water.Value <= feetZ + MaxStepUp)
                 return new LandingResult { Verdict = Landing.Ok, Z = water.Value };
 
             // A fall may be at most four metres: with feet at 10, ground at 6 passes but 5.9 gives

@@ -237,7 +237,7 @@ namespace JalraNix.IVVaultMenu.Features
         public void SetSpeedUnit(int index)
         {
             // An index out of range is pulled to 0 or to the last unit.
-            _settings.SpeedUnit = (SpeedUnit)MenuBuilderClamp(index, UnitKeys.Count);
+            _settings.SpeedUnit = (SpeedUnit)Clamp(index, UnitKeys.Count);
             _settings.Save();
             _toast.Say("toast.unit", Strings.T(UnitKeys[(int)_settings.SpeedUnit]));
         }
@@ -264,7 +264,7 @@ namespace JalraNix.IVVaultMenu.Features
             {
                 return;
             }
-            int i = MenuBuilderClamp(index, DoorKeys.Count);
+            int i = Clamp(index, DoorKeys.Count);
             // The index past the last door means all doors.
             if (i >= Doors.Length)
             {
@@ -310,7 +310,7 @@ namespace JalraNix.IVVaultMenu.Features
                 return;
             }
             // Clamped against Locks, so LockKeys must have at least as many entries.
-            int i = MenuBuilderClamp(index, Locks.Length);
+            int i = Clamp(index, Locks.Length);
             vehicle.DoorLock = Locks[i];
             _toast.Say("toast.lock", Strings.T(LockKeys[i]));
         }
@@ -340,7 +340,7 @@ namespace JalraNix.IVVaultMenu.Features
                 _toast.Say("toast.unsupported");
                 return;
             }
-            int i = MenuBuilderClamp(index, LightModes.Length);
+            int i = Clamp(index, LightModes.Length);
             try
             {
                 // Headlight mode: 0 restores the default, 1 is off, 2 is on
@@ -396,8 +396,8 @@ namespace JalraNix.IVVaultMenu.Features
                 return;
             }
             // The upper bound of Random.Next is exclusive, so colour indexes run from 0 to 133.
-            vehicle.Color = new ColorIndex(_random.Next(0, 134));
-            vehicle.FeatureColor1 = new ColorIndex(_random.Next(0, 134));
+            vehicle.Color = new ColorIndex(_random.Next(0, VehicleColors.CarcolsCount));
+            vehicle.FeatureColor1 = new ColorIndex(_random.Next(0, VehicleColors.CarcolsCount));
             _toast.Say("toast.paint.random");
         }
 
@@ -513,7 +513,7 @@ namespace JalraNix.IVVaultMenu.Features
         /// Pulls an index into 0 to count - 1; -1 gives 0 and 9 with a count of 3 gives 2. Count
         /// must be at least 1.
         /// </summary>
-        private static int MenuBuilderClamp(int index, int count)
+        private static int Clamp(int index, int count)
         {
             if (index < 0)
             {
@@ -639,8 +639,8 @@ namespace JalraNix.IVVaultMenu.Features
             // it.
             if (!_deleteStep.Press(Environment.TickCount))
             {
-                // The prompt stays up for 3000 ms, reusing AutoRepairCooldownMs.
-                _toast.Show(Strings.T("toast.delete.confirm"), AutoRepairCooldownMs);
+                // The prompt stays up for the confirm window.
+                _toast.Show(Strings.T("toast.delete.confirm"), ConfirmStep.WindowMs);
                 return;
             }
             Vector3 door = vehicle.GetOffsetPosition(new Vector3(DriverDoorOffset, 0f, 0f));

@@ -92,9 +92,9 @@ namespace JalraNix.IVVaultMenu.Features
             if (_settings.SlowMotion) { Game.TimeScale = SlowMotionScale; _engine.Mark("timescale"); }
             // Index 2 is the neutral density. It is skipped here, so choosing it after another
             // level leaves the last written multiplier in place until the game changes it.
-            if (_settings.TrafficDensity != 2) { World.CarDensity = Density.Multiplier(_settings.TrafficDensity); }
-            if (_settings.PedDensity != 2) { World.PedDensity = Density.Multiplier(_settings.PedDensity); }
-            if (_settings.ParkedDensity != 2) ApplyParked();
+            if (_settings.TrafficDensity != Density.Normal) { World.CarDensity = Density.Multiplier(_settings.TrafficDensity); }
+            if (_settings.PedDensity != Density.Normal) { World.PedDensity = Density.Multiplier(_settings.PedDensity); }
+            if (_settings.ParkedDensity != Density.Normal) ApplyParked();
             if (_settings.ZeroGravity) World.GravityEnabled = false;
         }
 
@@ -284,7 +284,7 @@ namespace JalraNix.IVVaultMenu.Features
             Vector3 here = me.Position;
             Vehicle mine = GameHelpers.CurrentVehicle(me);
             // The last vehicle is kept even when it is empty.
-            Vehicle stash = Game.LocalPlayer.LastVehicle; // the player's last vehicle stays
+            Vehicle lastVehicle = Game.LocalPlayer.LastVehicle; // the player's last vehicle stays
 
             int peds = 0;
             int vehicles = 0;
@@ -303,7 +303,7 @@ namespace JalraNix.IVVaultMenu.Features
             foreach (Vehicle vehicle in World.GetVehicles(here, ClearRadius))
             {
                 if (vehicle == null || !vehicle.Exists() || vehicle == mine) continue;
-                if (stash != null && vehicle == stash) continue;
+                if (lastVehicle != null && vehicle == lastVehicle) continue;
                 if (_spawner.Tracks(vehicle)) continue; // the menu's own spawns stay
                 if (vehicle.isRequiredForMission) continue;
                 if (vehicle.GetPedOnSeat(VehicleSeat.Driver) != null && vehicle.GetPedOnSeat(VehicleSeat.Driver).Exists()) continue;
@@ -329,7 +329,7 @@ namespace JalraNix.IVVaultMenu.Features
             try
             {
                 Function.Call("SET_PARKED_CAR_DENSITY_MULTIPLIER", Density.Multiplier(_settings.ParkedDensity));
-                if (_settings.ParkedDensity != 2) _engine.Mark("density");
+                if (_settings.ParkedDensity != Density.Normal) _engine.Mark("density");
             }
             catch (Exception ex)
             {

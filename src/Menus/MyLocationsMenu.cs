@@ -277,7 +277,7 @@ internal sealed class MyLocationsMenu
                 // When Press returns false, only the notice is shown and nothing is deleted.
                 if (!_deleteStep.Press(Environment.TickCount))
                 {
-                    _toast.Show(Strings.T("toast.loc.confirm", spot.Name), 3000);
+                    _toast.Show(Strings.T("toast.loc.confirm", spot.Name), ConfirmStep.WindowMs);
                     break;
                 }
                 if (_store.Delete(spot.Name))
