@@ -48,8 +48,8 @@ namespace JalraNix.IVVaultMenu.Spawning
 
             var candidates = Candidates(q);
             var trace = new List<string>();
-            Placement second = default;
-            bool haveSecond = false;
+            Placement firstRefusal = default;
+            bool haveFirstRefusal = false;
             // The list order is the order of preference, and the first Ok wins. The trace collects
             // lines from every candidate tried.
             foreach (Candidate candidate in candidates)
@@ -62,15 +62,15 @@ namespace JalraNix.IVVaultMenu.Spawning
                     return result;
                 }
                 // when none fits, the first candidate's verdict is the one reported
-                if (!haveSecond)
+                if (!haveFirstRefusal)
                 {
-                    second = result;
-                    haveSecond = true;
+                    firstRefusal = result;
+                    haveFirstRefusal = true;
                 }
             }
-            // There are always five candidates, so second is always set here.
-            second.Trace = trace;
-            return second;
+            // There are always five candidates, so firstRefusal is always set here.
+            firstRefusal.Trace = trace;
+            return firstRefusal;
         }
 
         /// <summary>The 5 m spot for the mini-map: the same candidate, without obstacle gates.</summary>
@@ -84,8 +84,7 @@ namespace JalraNix.IVVaultMenu.Spawning
                 return MakeFootprint(q, q.PlayerX + q.ForwardX * aheadBoat,
                     q.PlayerY + q.ForwardY * aheadBoat, q.ForwardY, -q.ForwardX);
             }
-            var candidates = Candidates(q);
-            return FootprintAt(q, candidates[0]);
+            return FootprintAt(q, Candidates(q)[0]);
         }
 
         /// <summary>Placement for a point the player walked out: ground and water, skipping the flags.</summary>
@@ -211,7 +210,7 @@ namespace JalraNix.IVVaultMenu.Spawning
             {
                 // Water is probed from 2 m above the feet. TeleportGround.WaterCounts weighs it
                 // against the ground beneath.
-                float? water = probe.Water(p.X, p.Y, q.FeetZ + 2f);
+                float? water = probe.Water(p.X, p.Y, q.FeetZ + WaterProbeOffset);
                 if (water != null && TeleportGround.WaterCounts(probe.Ground(p.X, p.Y, probeAbove), water))
                     return Refuse(noGround, footprint, trace, name, "water");
             }
@@ -260,9 +259,9 @@ namespace JalraNix.IVVaultMenu.Spawning
                     // Samples are read as rows of columns entries. With 5 columns, sample 7 is
                     // compared with 6 (its left) and 2 (the row before).
                     int column = i % columns;
-                    bool overDip = column > 0 && Math.Abs(sampled[i] - sampled[i - 1]) > MaxJump;
-                    bool overDrop = i >= columns && Math.Abs(sampled[i] - sampled[i - columns]) > MaxJump;
-                    if (overDip || overDrop)
+                    bool leftJump = column > 0 && Math.Abs(sampled[i] - sampled[i - 1]) > MaxJump;
+                    bool rowJump = i >= columns && Math.Abs(sampled[i] - sampled[i - columns]) > MaxJump;
+                    if (leftJump || rowJump)
                         return Refuse(blocked, footprint, trace, name, "walls");
                 }
                 steps.Add("walls");

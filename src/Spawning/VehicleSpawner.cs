@@ -336,7 +336,7 @@ namespace JalraNix.IVVaultMenu.Spawning
                 }
                 // TickCount wraps, but the difference still comes out right in unchecked int
                 // arithmetic for intervals under about 24 days.
-                if (Environment.TickCount - _anywayStartedAt < 3000) return false;
+                if (Environment.TickCount - _anywayStartedAt < PreviewMachine.LoadTimeoutMs) return false;
 
                 ForgetAnyway();
                 _toast.Say("toast.spawn.noload");
@@ -1045,7 +1045,7 @@ namespace JalraNix.IVVaultMenu.Spawning
                 // The footprint is widened by the other vehicle's half width plus 0.3 m. A body
                 // that overlaps the spot therefore counts even when its centre is outside. A half
                 // width of 1 m widens it by 1.3 m.
-                if (!footprint.Contains(position.X, position.Y, HalfWidthOf(vehicle.Model) + 0.3f)) continue;
+                if (!footprint.Contains(position.X, position.Y, HalfWidthOf(vehicle.Model) + PlacementRules.Margin)) continue;
                 return true;
             }
 
@@ -1056,7 +1056,7 @@ namespace JalraNix.IVVaultMenu.Spawning
                 if (vehicle == _ignored || vehicle == _preview || vehicle == current) continue;
                 Vector3 position = vehicle.Position;
                 if (Math.Abs(position.Z - z) > VehicleZTolerance) continue;
-                if (!footprint.Contains(position.X, position.Y, HalfWidthOf(vehicle.Model) + 0.3f)) continue;
+                if (!footprint.Contains(position.X, position.Y, HalfWidthOf(vehicle.Model) + PlacementRules.Margin)) continue;
                 return true;
             }
             return false;
