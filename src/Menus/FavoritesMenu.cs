@@ -63,7 +63,7 @@ namespace JalraNix.IVVaultMenu.Menus
 			bool limited;
 			bool added = FavoriteList.Toggle(_settings.Favorites, id, out limited);
 			// A full list stops here, so nothing is saved, re-marked or rebuilt.
-			if (limited) { _toast.Say("toast.fav.full", 15); return; }
+			if (limited) { _toast.Say("toast.fav.full", FavoriteList.Max); return; }
 
 			_settings.Save();
 			_ui.RefreshMarks();

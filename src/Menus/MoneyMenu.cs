@@ -46,7 +46,7 @@ internal sealed class MoneyMenu
     /// </summary>
     private bool _entryClosing;
 
-    /// <summary>The top of the menu tree; TriggerOption puts it on screen.</summary>
+    /// <summary>The top of the menu tree; its section button puts it on screen.</summary>
     public readonly Menu Root;
 
     public MoneyMenu(MenuBuilder ui, MenuSettings settings, Toast toast, MoneyFeatures money, Action<bool> setFastTicks)

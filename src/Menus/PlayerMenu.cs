@@ -11,7 +11,7 @@ namespace JalraNix.IVVaultMenu.Menus;
 /// </summary>
 internal sealed class PlayerMenu
 {
-    /// <summary>The top of the menu tree; TriggerOption puts it on screen.</summary>
+    /// <summary>The top of the menu tree; its section button puts it on screen.</summary>
     public readonly Menu Root;
 
     public PlayerMenu(MenuBuilder ui, MenuSettings settings, Toast toast, PlayerFeatures player, ClothingFeatures clothing)

@@ -14,7 +14,7 @@ internal sealed class PoliceMenu
 {
     private readonly Item.Slider _wantedItem;
 
-    /// <summary>The top of the menu tree; TriggerOption puts it on screen.</summary>
+    /// <summary>The top of the menu tree; its section button puts it on screen.</summary>
     public readonly Menu Root;
 
     public PoliceMenu(MenuBuilder ui, MenuSettings settings, Toast toast, PoliceFeatures police)
@@ -46,7 +46,7 @@ internal sealed class PoliceMenu
         ui.Button(menu, "police.clear", police.ClearWanted);
         // The range is 0 to 6, starting at 0. Only a level above zero after clamping makes Never
         // Wanted turn off.
-        _wantedItem = ui.Slider(menu, "police.wanted", 0, 6, 0, level =>
+        _wantedItem = ui.Slider(menu, "police.wanted", 0, WantedLevel.Max, 0, level =>
         {
             var clamped = WantedLevel.Clamp(level);
             if (clamped > 0)

@@ -68,12 +68,12 @@ namespace JalraNix.IVVaultMenu.Menus
             if (!_spawner.TypedPending || me == null) return;
 
             // Called only while a typed request is pending and there is a player ped.
-            bool typedSelected = _spawner.UpdateTyped(me);
+            bool spawned = _spawner.UpdateTyped(me);
             // The request is done: back to the button's label
             if (!_spawner.TypedPending) ShowLabel();
 
             // A spawn that went through closes the menu
-            if (typedSelected && anyMenuOpen) NativeUI.Menu.Hide();
+            if (spawned && anyMenuOpen) NativeUI.Menu.Hide();
         }
 
         /// <summary>Every key goes to the name while the entry is open, so none of them also runs its own action.</summary>

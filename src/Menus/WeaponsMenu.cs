@@ -54,9 +54,9 @@ namespace JalraNix.IVVaultMenu.Menus {
             ui.Button(m, "weapons.removecurrent", weapons.RemoveCurrent);
             ui.Button(m, "weapons.removeall", () => {
                 // The tick count is the time of this press. A false answer means this press only
-                // armed the step, so nothing is removed and the prompt shows for 3000 ms.
+                // armed the step, so nothing is removed and the prompt shows for the confirm window.
                 if (!_removeAllStep.Press(Environment.TickCount)) {
-                    toast.Show(Strings.T("toast.weapons.removeconfirm"), 3000);
+                    toast.Show(Strings.T("toast.weapons.removeconfirm"), ConfirmStep.WindowMs);
                     return;
                 }
                 weapons.RemoveEvery();

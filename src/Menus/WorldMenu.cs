@@ -65,13 +65,13 @@ namespace JalraNix.IVVaultMenu.Menus
 
             _trafficItem = ui.TextList(Root, "world.traffic", () => Density.Keys.ConvertAll(Strings.T),
                 onChange: world.SetTraffic);
-            _trafficItem.SelectedIndex = 2;
+            _trafficItem.SelectedIndex = Density.Normal;
             _pedItem = ui.TextList(Root, "world.peds", () => Density.Keys.ConvertAll(Strings.T),
                 onChange: world.SetPeds);
-            _pedItem.SelectedIndex = 2;
+            _pedItem.SelectedIndex = Density.Normal;
             _parkedItem = ui.TextList(Root, "world.parked", () => Density.Keys.ConvertAll(Strings.T),
                 onChange: world.SetParked);
-            _parkedItem.SelectedIndex = 2;
+            _parkedItem.SelectedIndex = Density.Normal;
 
             ui.Button(Root, "world.extinguish", world.Extinguish);
 
@@ -101,8 +101,8 @@ namespace JalraNix.IVVaultMenu.Menus
         /// densities.
         /// </summary>
         public bool HasRememberedLists =>
-            _settings.TimeSpeed != 1 || _settings.TrafficDensity != 2
-            || _settings.PedDensity != 2 || _settings.ParkedDensity != 2;
+            _settings.TimeSpeed != 1 || _settings.TrafficDensity != Density.Normal
+            || _settings.PedDensity != Density.Normal || _settings.ParkedDensity != Density.Normal;
 
         /// <summary>Shows the game's own clock before the submenu opens.</summary>
         public void RefreshFromGame()
@@ -124,8 +124,8 @@ namespace JalraNix.IVVaultMenu.Menus
             _settings.TimeSpeed = 1;
             _timeSpeedItem.SelectedIndex = 1;
             _world.ResetClock();
-            _settings.TrafficDensity = _settings.PedDensity = _settings.ParkedDensity = 2;
-            _trafficItem.SelectedIndex = _pedItem.SelectedIndex = _parkedItem.SelectedIndex = 2;
+            _settings.TrafficDensity = _settings.PedDensity = _settings.ParkedDensity = Density.Normal;
+            _trafficItem.SelectedIndex = _pedItem.SelectedIndex = _parkedItem.SelectedIndex = Density.Normal;
         }
 
         public void ClearListSettings()
@@ -133,7 +133,7 @@ namespace JalraNix.IVVaultMenu.Menus
             // Changes only the stored settings; unlike ResetLists, it leaves the items and the
             // game clock alone.
             _settings.TimeSpeed = 1;
-            _settings.TrafficDensity = _settings.PedDensity = _settings.ParkedDensity = 2;
+            _settings.TrafficDensity = _settings.PedDensity = _settings.ParkedDensity = Density.Normal;
         }
     }
 }
