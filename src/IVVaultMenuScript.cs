@@ -255,8 +255,8 @@ namespace JalraNix.IVVaultMenu
         {
             if (!_started || !_gate.Allowed)
                 return;
-            var slowed = _freeCam.Frame(GameHelpers.PlayerPed(), Menu.IsAnyMenuOpen(this));
-            if (slowed && Menu.IsAnyMenuOpen(this))
+            var started = _freeCam.Frame(GameHelpers.PlayerPed(), Menu.IsAnyMenuOpen(this));
+            if (started && Menu.IsAnyMenuOpen(this))
                 Menu.Hide();
             var fast = _freeCam.NeedsEveryFrame;
             if (fast == _freeCamFast)
@@ -326,7 +326,7 @@ namespace JalraNix.IVVaultMenu
             _sounds = new MenuSoundPlayer(this, _ui, DebugCounts);
             RestoreCheats();
             foreach (var key in _settings.RefusedKeys)
-                _toast.Show(Strings.T("toast.key.refused", KeyBindings.Name(key.Key), KeyBindings.Name(key.Value)), 6000);
+                _toast.Show(Strings.T("toast.key.refused", KeyBindings.Name(key.Key), KeyBindings.Name(key.Value)), Toast.LongDuration);
         }
 
         private MyLocations LoadMyLocations()
@@ -443,7 +443,7 @@ namespace JalraNix.IVVaultMenu
             if (_gateNoticeShown)
                 return;
             _gateNoticeShown = true;
-            _toast.Show(Strings.T("toast.untested"), 6000);
+            _toast.Show(Strings.T("toast.untested"), Toast.LongDuration);
         }
 
         /// <summary>
@@ -594,7 +594,7 @@ namespace JalraNix.IVVaultMenu
                 if (_welcome != null)
                     _welcome.Abort();
                 Menu.Hide();
-                _toast.Show(Strings.T("toast.error"), 6000);
+                _toast.Show(Strings.T("toast.error"), Toast.LongDuration);
             }
             catch
             {

@@ -319,7 +319,7 @@ namespace JalraNix.IVVaultMenu.Localization
             { "toast.coords.off", "Coordinates hidden" },
             { "toast.reset", "All cheats turned off" },
 
-            // Toasts, part four.
+            // Toasts.
             { "money.amount", "${0}" },
             { "toast.key.reset", "Menu key reset to F5" },
             { "toast.key.refused", "{0} navigates the menu, so it can't be used. Back to {1}." },
@@ -430,13 +430,13 @@ namespace JalraNix.IVVaultMenu.Localization
             { "weapons.keep", "Keep weapons" },
             { "weapons.keep.desc", "You get your weapons back after death or arrest while this is on." },
 
-            // Police, part two.
+            // Police.
             { "police.ignore", "Police ignore you" },
             { "police.ignore.desc", "The police leave you alone while this is on." },
             { "police.everyone", "Everyone ignores you" },
             { "police.everyone.desc", "Police, gangs and pedestrians leave you alone while this is on." },
 
-            // Vehicles, part four.
+            // Vehicles.
             { "vehicles.spawner", "Spawner" },
             { "vehicles.spawner.desc", "Spawn a vehicle with a live preview." },
             { "vehicles.bringlast", "Bring last vehicle" },
@@ -497,7 +497,7 @@ namespace JalraNix.IVVaultMenu.Localization
             { "boost.normal", "Normal" },
             { "boost.max", "Maximum" },
 
-            // World, part four.
+            // World.
             { "world.randomweather", "Random weather" },
             { "world.randomweather.desc", "Changes to a different weather at random." },
             { "world.weatherchange", "Weather change" },
@@ -576,7 +576,7 @@ namespace JalraNix.IVVaultMenu.Localization
             { "marker.noground", "No ground" },
             { "marker.steep", "Too steep" },
 
-            // Validations, part four.
+            // Validations.
             { "toast.blocked.water", "Boats need open water ahead. Face the water." },
             { "toast.blocked.vehicle", "A vehicle is in the way. Hold Left Shift and press Enter to spawn anyway." },
             { "toast.blocked.ground", "No solid ground there. Try a flatter spot." },

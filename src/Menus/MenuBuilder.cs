@@ -377,12 +377,12 @@ namespace JalraNix.IVVaultMenu.Menus
                 cheat.Set(on);
                 cheat.Apply(on);
                 _settings.SaveIfRemembering();
-                // Switching on always shows a toast for 2000 ms. Switching off shows one only when
+                // Switching on always shows a toast for the default duration. Switching off shows one only when
                 // an off message was given.
                 if (on || offToast != null)
                 {
                     string toastKey = on ? onToast : offToast;
-                    _toast.Show(toastArg != null ? Strings.T(toastKey, toastArg()) : Strings.T(toastKey), 2000);
+                    _toast.Show(toastArg != null ? Strings.T(toastKey, toastArg()) : Strings.T(toastKey), Toast.DefaultDuration);
                 }
                 Log.Write(key + " " + (on ? "on" : "off"));
             });

@@ -210,11 +210,11 @@ namespace JalraNix.IVVaultMenu.Menus
             if (community.RightToLeft && !_rtlNoticeShown)
             {
                 _rtlNoticeShown = true;
-                _toast.Show(Strings.T("toast.lang.rtl"), 6000);
+                _toast.Show(Strings.T("toast.lang.rtl"), Toast.LongDuration);
             }
             else if (community.NeedsOtherFonts)
             {
-                _toast.Show(Strings.T("toast.lang.fonts"), 6000);
+                _toast.Show(Strings.T("toast.lang.fonts"), Toast.LongDuration);
             }
         }
 
