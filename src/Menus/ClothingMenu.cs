@@ -173,9 +173,9 @@ namespace JalraNix.IVVaultMenu.Menus
 
         private void ShowPart(Ped me, ClothingPartRow row)
         {
-            ClothingChoices slot = _clothing.Part(row.Slot.Id);
+            ClothingChoices choices = _clothing.Part(row.Slot.Id);
             // A slot with no styles keeps whatever its lists showed before.
-            if (slot == null || slot.Styles.Count == 0)
+            if (choices == null || choices.Styles.Count == 0)
             {
                 return;
             }
@@ -189,8 +189,8 @@ namespace JalraNix.IVVaultMenu.Menus
             _updating = true;
             try
             {
-                SetValues(row.Style, Counted(slot.Styles.Count), style);
-                SetValues(row.Texture, Counted(slot.Styles[style].Textures.Count), texture);
+                SetValues(row.Style, Counted(choices.Styles.Count), style);
+                SetValues(row.Texture, Counted(choices.Styles[style].Textures.Count), texture);
             }
             finally
             {
@@ -232,14 +232,14 @@ namespace JalraNix.IVVaultMenu.Menus
             }
 
             Ped me = GameHelpers.PlayerPed();
-            ClothingChoices slot = _clothing.Part(row.Slot.Id);
-            if (me == null || slot == null || slot.Styles.Count == 0)
+            ClothingChoices choices = _clothing.Part(row.Slot.Id);
+            if (me == null || choices == null || choices.Styles.Count == 0)
             {
                 return;
             }
 
             // Brings the index into the range of styles before it is applied.
-            int style = ClothingChoices.Wrap(index, slot.Styles.Count);
+            int style = ClothingChoices.Wrap(index, choices.Styles.Count);
             if (!_clothing.Apply(me, row.Slot.Id, style, 0, true))
             {
                 // On failure LastStyle is left alone, so picking the same entry again retries.
@@ -252,7 +252,7 @@ namespace JalraNix.IVVaultMenu.Menus
             {
                 // The new style's textures replace the old ones, and the first texture is selected
                 // to match the 0 just applied.
-                SetValues(row.Texture, Counted(slot.Styles[style].Textures.Count), 0);
+                SetValues(row.Texture, Counted(choices.Styles[style].Textures.Count), 0);
             }
             finally
             {

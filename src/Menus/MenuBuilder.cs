@@ -175,7 +175,7 @@ namespace JalraNix.IVVaultMenu.Menus
             NativeUI.Menu menu = new NativeUI.Menu(_script, Strings.T("menu.title"), Strings.T(subtitleKey))
             {
                 ShowTitle = false,
-                Offset = new System.Drawing.PointF(0f, 108f),
+                Offset = new System.Drawing.PointF(0f, Banner.Height),
                 CanControlCharacter = false,
                 EnableMenuSounds = false
             };
@@ -197,7 +197,7 @@ namespace JalraNix.IVVaultMenu.Menus
             NativeUI.Menu menu = new NativeUI.Menu(_script, Strings.T("menu.title"), subtitle())
             {
                 ShowTitle = false,
-                Offset = new System.Drawing.PointF(0f, 108f),
+                Offset = new System.Drawing.PointF(0f, Banner.Height),
                 CanControlCharacter = false,
                 EnableMenuSounds = false
             };

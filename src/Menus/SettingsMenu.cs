@@ -151,9 +151,9 @@ namespace JalraNix.IVVaultMenu.Menus
             // Only what is shown falls back to English. _settings.Language keeps the player's
             // pick, so the language returns by itself once its file is back.
             string shown = wantedExists ? wanted : "en";
-            bool gone = Strings.Current != shown;
+            bool languageChanged = Strings.Current != shown;
             // If no file changed and the shown language is already right, nothing is relabelled.
-            if (!filesChanged && !gone) return;
+            if (!filesChanged && !languageChanged) return;
 
             Strings.Current = shown;
             _ui.RelabelAll();
@@ -161,7 +161,7 @@ namespace JalraNix.IVVaultMenu.Menus
 
             // Files changed but the language stayed the same: the relabel is enough, and no toast
             // or log is written.
-            if (!gone) return;
+            if (!languageChanged) return;
             if (wantedExists) Log.Write("Language " + wanted + " is back");
             else
             {

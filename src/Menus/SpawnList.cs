@@ -114,10 +114,10 @@ namespace JalraNix.IVVaultMenu.Menus
             if (!_session) return;
             // Escape steps back from either menu, Backspace only from the choice menu
             bool escape = e.Key == Keys.Escape;
-            bool currentMenu = ReferenceEquals(NativeUI.Menu.GetCurrentMenu(_script), ChoiceMenu);
+            bool onChoice = ReferenceEquals(NativeUI.Menu.GetCurrentMenu(_script), ChoiceMenu);
             // Only a flag is set here. Update acts on it once both Back and Escape are up, so the
             // press doesn't also reach the next menu.
-            if (escape || (e.Key == Keys.Back && currentMenu)) _back = true;
+            if (escape || (e.Key == Keys.Back && onChoice)) _back = true;
         }
 
         /// <summary>

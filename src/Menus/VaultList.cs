@@ -184,7 +184,7 @@ namespace JalraNix.IVVaultMenu.Menus {
             // The status text replaces whatever the list would show, the empty fallback included.
             if (item == _statusItem) value = _statusText;
             // The value's width, capped at 270.
-            float fit = Math.Min(270f, textFont.ItemFit.Width(value) + 4f);
+            float fit = Math.Min(Theme.MaxValueWidth, textFont.ItemFit.Width(value) + 4f);
             var textColor = selected ? Theme.OnAmber : Theme.Ivory;
 
             g.DrawRectangle(new RectangleF(position.X, position.Y, size.Width, size.Height),
@@ -229,11 +229,11 @@ namespace JalraNix.IVVaultMenu.Menus {
         private static void LoadArrows() {
             // Both textures load together on first use, so checking one of them is enough.
             if (_arrowLeft != null) return;
-            var sub = NativeUI.Resource.NativeUIBasePath;
+            var basePath = NativeUI.Resource.NativeUIBasePath;
             _arrowLeft = NativeUI.Resource.LoadTextureWithColor(
-                sub, NativeUI.Resource.IconNameListArrowLeft, Theme.OnAmber);
+                basePath, NativeUI.Resource.IconNameListArrowLeft, Theme.OnAmber);
             _arrowRight = NativeUI.Resource.LoadTextureWithColor(
-                sub, NativeUI.Resource.IconNameListArrowRight, Theme.OnAmber);
+                basePath, NativeUI.Resource.IconNameListArrowRight, Theme.OnAmber);
         }
     }
 }

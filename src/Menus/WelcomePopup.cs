@@ -32,8 +32,8 @@ namespace JalraNix.IVVaultMenu.Menus
         /// is still down.
         /// </summary>
         private const int MaxReleaseWaitMs = 2000;
-        private const float PanelWidth = 640f;
-        private const float AccentHeight = 4f;
+        private const float PanelWidth = WelcomeLayout.Width;
+        private const float AccentHeight = WelcomeLayout.TopBar;
         private const TextAlignment LeftMiddle = TextAlignment.Left | TextAlignment.VerticalCenter | TextAlignment.SingleLine;
         private const TextAlignment CenterMiddle = TextAlignment.Center | TextAlignment.VerticalCenter | TextAlignment.SingleLine;
 
@@ -360,7 +360,7 @@ namespace JalraNix.IVVaultMenu.Menus
             RectangleF marker = Move(layout.Logo, left, top);
             // The larger logo from 1440 lines up; either one when the other
             // is missing.
-            Texture logo = Game.Resolution.Height < 1440 ? (_logo ?? _logoLarge) : (_logoLarge ?? _logo);
+            Texture logo = Game.Resolution.Height < Banner.LargeFromHeight ? (_logo ?? _logoLarge) : (_logoLarge ?? _logo);
             if (logo != null) { graphics.DrawSprite(logo, new RectangleF(marker.X, marker.Y, marker.Width - 0.998f, marker.Height - 0.998f)); }
             else { graphics.DrawRectangle(marker, Theme.LogoAmber); graphics.DrawText("IV", marker, CenterMiddle, Theme.Panel, font.Title); }
             Text(graphics, layout.Title, left, top, LeftMiddle, Theme.Ivory, font.Title);
@@ -388,9 +388,9 @@ namespace JalraNix.IVVaultMenu.Menus
 
             graphics.DrawRectangle(Move(layout.Button, left, top), Theme.Amber);
             Text(graphics, layout.ButtonLabel, left, top, LeftMiddle, Theme.OnAmber, font.Item);
-            RectangleF hintCap = Move(layout.ButtonKey.Area, left, top);
-            Outline(graphics, hintCap, 1f, Theme.OnAmber);
-            graphics.DrawText(layout.ButtonKey.Text, hintCap, CenterMiddle, Theme.OnAmber, font.Small);
+            RectangleF buttonKeyCap = Move(layout.ButtonKey.Area, left, top);
+            Outline(graphics, buttonKeyCap, 1f, Theme.OnAmber);
+            graphics.DrawText(layout.ButtonKey.Text, buttonKeyCap, CenterMiddle, Theme.OnAmber, font.Small);
         }
 
         private static void Text(Graphics graphics, WelcomeLine line, float left, float top, TextAlignment alignment,
